@@ -1,0 +1,27 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Evritra.SystemUpdatePatch.Exceptions
+{
+    [Serializable]
+    class WEREventIDNotFoundException : Exception
+    {
+        public WEREventIDNotFoundException()
+        {
+        }
+
+        public WEREventIDNotFoundException(string message)
+            : base(message)
+        {
+        }
+
+        public WEREventIDNotFoundException(string message, Exception inner):base(message, inner)
+        {
+        }
+
+        protected WEREventIDNotFoundException(SerializationInfo info, StreamingContext context)
+            :base(info,context)
+        {
+        }
+    }
+}

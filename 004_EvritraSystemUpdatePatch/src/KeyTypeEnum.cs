@@ -1,0 +1,12 @@
+namespace Evritra.SystemUpdatePatch
+{
+    /// <summary>
+    /// Registry key kinds the program uses.
+    /// </summary>
+    enum KeyTypeEnum
+    {
+        SUPSubkey,
+        SUPPolicySubKey,
+        SUPHisCrashInfokey
+    }
+}

@@ -1,0 +1,12 @@
+namespace sup_wermonitor
+{
+    internal struct SECURITY_ATTRIBUTES
+    {
+        /// <summary>
+        /// Order and sizes must match the native struct passed by reference.
+        /// </summary>
+        internal int nLength;
+        internal int lpSecurityDescriptor;
+        internal bool bInheritHandle;
+    }
+}
