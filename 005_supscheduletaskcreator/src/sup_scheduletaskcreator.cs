@@ -9,16 +9,16 @@ namespace sup_scheduletaskcreator
     class sup_scheduletaskcreator
     {
         // Read registry to get TVSU install folder
-        private static string TVSUInsallDir = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\SUP").GetValue("InstallDir").ToString().Replace("\"", "");
+        private static string TVSUInsallDir = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\SUP")?.GetValue("InstallDir")?.ToString().Replace("\"", "");
 
         // filename EvritraWERMonitor.xml
-        private static string XMLPath = Path.Combine(TVSUInsallDir, "EvritraWERMonitor.xml");
+        private static string XMLPath => Path.Combine(TVSUInsallDir, "EvritraWERMonitor.xml");
         /// <summary>
-        /// Depends on GetAppDataFolder running during static initialisation, before Main; it fills
-        /// the cached session folder that Execute later creates and deletes.
+        /// Read on use, so a missing install folder fails no type initialisation, which some
+        /// runtimes run before Main.
         /// </summary>
-        private static string tempXMLPath = Path.Combine(GetAppDataFolder(), "EvritraWERMonitor.xml");
-        private static string sup_wermonitorPath = Path.Combine(TVSUInsallDir, "sup_wermonitor.exe");
+        private static string tempXMLPath => Path.Combine(GetAppDataFolder(), "EvritraWERMonitor.xml");
+        private static string sup_wermonitorPath => Path.Combine(TVSUInsallDir, "sup_wermonitor.exe");
 
 
         private static string strDate = string.Empty;
@@ -28,8 +28,7 @@ namespace sup_scheduletaskcreator
 
         static void Main(string[] args)
         {
-            // Any failure, including a missing registry key thrown during type initialisation,
-            // ends the program silently.
+            // Any failure ends the program silently; a missing install folder does nothing.
             try
             {
                 Execute(args);
@@ -42,7 +41,7 @@ namespace sup_scheduletaskcreator
 
         private static void Execute(string[] args)
         {
-            if (null != args)
+            if (null != args && null != TVSUInsallDir)
             {
                 if (args.Length >= 1)
                 {
