@@ -12,7 +12,7 @@ namespace Evritra.SystemUpdatePatch {
     using System.Reflection;
     using System.Resources;
     using System.IO;
-    using Evritra.MetricsCollectionSdk;
+    using Evritra.MetricCollectionSDK;
     using System.Runtime.InteropServices;
     using System.Text.RegularExpressions;
 
@@ -66,7 +66,7 @@ namespace Evritra.SystemUpdatePatch {
             bool isEnabled = ConfigManager.SupIsEnabled;
             if (!isEnabled) {
                 EventLogger.WriteError("Sup is disabled by Active Directory.");
-                return (int)RetCode.SystemMSR;
+                return (int)RetCode.SupDisabledByAD;
             }
 
             DpiAutoSize.InitDpiRatio();
@@ -98,20 +98,24 @@ namespace Evritra.SystemUpdatePatch {
                     ConfigManager.Manifest = arrParams["manifest"];
 
                     if (!ValidateParameters(arrParams)) {
-                        EventLogger.WriteError("The parameters passed in are insufficient or invalid. return code:" + (int)RetCode.UpdateModeParasError);
-                        return (int)RetCode.UpdateModeParasError;
+                        EventLogger.WriteError("The parameters passed in are insufficient or invalid. return code:" + (int)RetCode.ParamsInvalidForUpdate);
+                        return (int)RetCode.ParamsInvalidForUpdate;
                     }
                 } catch (Exception ex) {
-                    EventLogger.WriteError("The parameters passed in are insufficient or invalid. return code:" + (int)RetCode.UpdateModeParasError + " ex:" + ex.Message);
-                    return (int)RetCode.UpdateModeParasError;
+                    EventLogger.WriteError("The parameters passed in are insufficient or invalid. return code:" + (int)RetCode.ParamsInvalidForUpdate + " ex:" + ex.Message);
+                    return (int)RetCode.ParamsInvalidForUpdate;
                 }
             }
 
             if (UpdateModeEnum.UpdatePatch == ConfigManager.UpdateMode) {
-                if (CallTypeEnum.AUTO == ConfigManager.Calltype)
+                if (CallTypeEnum.AUTO == ConfigManager.Calltype) {
                     ConfigManager.AskBeforeSearch = false;
-                else
+                    ConfigManager.PromptOnlyPatchFound = true;
+                } else {
                     ConfigManager.AskBeforeSearch = false;
+                    ConfigManager.PromptOnlyPatchFound = false;
+                    ConfigManager.FailFormType = FailFormTypeEnum.MANUALNOPATCH;
+                }
             } else {//not update mode "UpdatePatch"
                 ConfigManager.TVT = arrParams["tvt"];
             }
@@ -126,7 +130,7 @@ namespace Evritra.SystemUpdatePatch {
                         ConfigManager.CrashInformation = crashInfo;
                     } catch (ArgumentException) {
                         EventLogger.WriteException("Invalid or insufficient crash information. Return 3.");
-                        return (int)RetCode.ApplicationError;
+                        return (int)RetCode.ParamsInvalid;
                     }
                     WorkObject.CrashInformation = crashInfo;
                     ConfigManager.SetIsCrashOccured();
@@ -139,8 +143,8 @@ namespace Evritra.SystemUpdatePatch {
                     try {
                         updateInfo = UpdateInformation.GetUpdateInfoFromParameterParser(arrParams);
                     } catch (ArgumentException) {
-                        EventLogger.WriteException("Invalid or insufficient update information. Return 20.");
-                        return (int)RetCode.UpdateModeParasError;
+                        EventLogger.WriteException("Invalid or insufficient update information. Return 23.");
+                        return (int)RetCode.ParamsInvalidForUpdate;
                     }
                     WorkObject.UpdateInformation = updateInfo;
                     break;
@@ -185,7 +189,7 @@ namespace Evritra.SystemUpdatePatch {
                         if (ConfigManager.UpdateMode == UpdateModeEnum.WERPatch) {
                             MetricCollection.WERPatchNotFound("");
                             EventLogger.WriteError("Failed to get available patch. Return 2.");
-                            return (int)RetCode.NoPatchFound;
+                            return (int)RetCode.FailAndReportWER;
                         }
 
                         switch (retCode) {

@@ -91,7 +91,7 @@ namespace Evritra.SystemUpdatePatch.Core
                 }
 
                 // Quotes are added unless the name already starts with one. The quoted form is
-                // also what the elevation check receives.
+                // what the elevation check receives; Process gets the path without them.
                 if (!fullFileName.StartsWith("\""))
                 {
                     fullFileName = "\"" + fullFileName + "\"";
@@ -99,7 +99,7 @@ namespace Evritra.SystemUpdatePatch.Core
 
                 Process myProcess = new Process();
                 ProcessStartInfo startUpInfo = new ProcessStartInfo();
-                startUpInfo.FileName = fullFileName;
+                startUpInfo.FileName = fullFileName.Trim('"');
                 startUpInfo.Arguments = arg;
                 if (hideWindow)
                 {

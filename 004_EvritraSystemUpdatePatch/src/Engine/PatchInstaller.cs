@@ -44,7 +44,7 @@ namespace Evritra.SystemUpdatePatch.Engine
                 installArgs += " /argsPath \"" + ConfigManager.ExecuteFolder + "\"";
             }
                        
-            ProcessStartInfo psi = new ProcessStartInfo(installCommand, installArgs);
+            ProcessStartInfo psi = new ProcessStartInfo(Path.Combine(installWorkingDir, installCommand), installArgs);
             psi.WorkingDirectory = installWorkingDir;
 
             Process proc = new Process();
@@ -154,7 +154,7 @@ namespace Evritra.SystemUpdatePatch.Engine
             bool extracted = false;
             int exitCode = int.MinValue;
 
-            ProcessStartInfo psi = new ProcessStartInfo(extractCommand, extractArgs);
+            ProcessStartInfo psi = new ProcessStartInfo(Path.Combine(extractWorkingDir, extractCommand), extractArgs);
             psi.WorkingDirectory = extractWorkingDir;
 
             Process proc = new Process();

@@ -240,7 +240,7 @@ namespace Evritra.SystemUpdatePatch.SupEnvironment
                     Process currentProcess = Process.GetCurrentProcess();
                     if (currentProcess != null && null != currentProcess.MainModule)
                     {
-                        installDir = Path.GetDirectoryName(currentProcess.MainModule.FileName);
+                        installDir = Path.GetDirectoryName(Application.ExecutablePath);
                     }
                 }
                 return installDir;

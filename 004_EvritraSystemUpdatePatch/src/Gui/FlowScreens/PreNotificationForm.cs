@@ -1,13 +1,12 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Evritra.SystemUpdatePatch.Core;
 using Evritra.SystemUpdatePatch.Gui.MessageBoxes;
 using Evritra.SystemUpdatePatch.Util;
 using Evritra.SystemUpdatePatch.Util.Logging;
 using Evritra.SystemUpdatePatch.SupEnvironment;
 using Evritra.SystemUpdatePatch.Properties;
-using Evritra.SystemUpdatePatch.Core.WorkObject;
+using static Evritra.SystemUpdatePatch.Core.WorkObject;
 
 namespace Evritra.SystemUpdatePatch.Gui.FlowScreens
 {

@@ -4,9 +4,6 @@ using System.Management;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Evritra.SystemUpdatePatch.Util.Logging;
-#region Using 'Evritra.SystemUpdatePatch.Util.OSVersionCheck'
-using Evritra.SystemUpdatePatch.Util.OSVersionCheck;
-#endregion
 
 
 namespace Evritra.SystemUpdatePatch.Util.LocalMachine
