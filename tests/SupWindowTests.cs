@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Evritra.SystemUpdatePatch;
 using Evritra.SystemUpdatePatch.Gui;
@@ -11,6 +12,7 @@ namespace SupTests
 {
     /// <summary>Sup.exe's window flows, started the way Program starts them and driven by their controls.</summary>
     [Collection("Windows")]
+    [TestCaseOrderer("SupTests.BalloonLast", "SupTests")]
     public class SupWindowTests
     {
         const string SupKey = @"SOFTWARE\Evritra\SUP";
@@ -255,6 +257,65 @@ namespace SupTests
                     CloseDialog("MessageBoxForm"));
                 Assert.Equal(RetCode.SuccessForUpdate, ConfigManager.SUPReturnCode);
             }
+        }
+    
+        [Fact]
+        public void AutoUpdateWithBalloonOpensTheWindowOnTheIconsClick()
+        {
+            using (var server = SupEngineTests.WithServer("BALLOON"))
+            {
+                server.PublishManifest("app.xml", SupEngineTests.Update("1-0-0-1"));
+                WindowHost.Reset(server);
+                Assert.Equal(RetCode.Success, WindowHost.StartUpdate(CallTypeEnum.AUTO, "app.xml", "1-0-0-1"));
+                Assert.Equal(NotificationMethodEnum.BALLOON, ConfigManager.CurNotificationMethod);
+                var resources = new System.Resources.ResourceManager("Evritra.SystemUpdatePatch.Resx.Resource", typeof(MainForm).Assembly);
+                Assert.Contains("update", resources.GetString("IDS_UPDATEFOUND"));
+
+                // The click of Program's tray icon opens the window on a thread of its own, while
+                // this thread runs the icon's message loop, as Program's main thread does.
+                Type program = typeof(MainForm).Assembly.GetType("Evritra.SystemUpdatePatch.Program");
+                program.GetField("notifyIcon", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new NotifyIcon());
+                program.GetMethod("notifyIcon_Click", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, EventArgs.Empty });
+                bool installShown = false, messageShown = false;
+                MainForm window = null;
+                DateTime deadline = DateTime.Now.AddSeconds(60);
+                var timer = new Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    Form message = WindowHost.Dialog("MessageBoxForm");
+                    window = window ?? Application.OpenForms.OfType<MainForm>().FirstOrDefault();
+                    installShown |= Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "InstallPatchForm");
+                    if (message != null && !messageShown)
+                    {
+                        messageShown = true;
+                        message.BeginInvoke((Action)message.Close);
+                    }
+                    if ((messageShown && window.IsDisposed) || DateTime.Now > deadline)
+                    {
+                        timer.Stop();
+                        Application.ExitThread();
+                    }
+                };
+                timer.Start();
+                Application.Run();
+                timer.Dispose();
+                Assert.True(installShown);
+                Assert.True(messageShown);
+                Assert.True(window.IsDisposed);
+                Assert.Equal(RetCode.SuccessForUpdate, ConfigManager.SUPReturnCode);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The balloon's window thread ends with Application.Exit, after which Mono starts no message
+    /// loop in this process: that test runs last.
+    /// </summary>
+    public class BalloonLast : Xunit.Sdk.ITestCaseOrderer
+    {
+        public System.Collections.Generic.IEnumerable<T> OrderTestCases<T>(System.Collections.Generic.IEnumerable<T> testCases) where T : Xunit.Abstractions.ITestCase
+        {
+            return testCases.OrderBy(t => t.TestMethod.Method.Name.Contains("Balloon"));
         }
     }
 }

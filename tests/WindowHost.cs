@@ -45,6 +45,8 @@ namespace SupTests
             Environment.ExitCode = 0;
             foreach (string name in new[] { "ServerPath", "ServerPathForUpdate" })
                 Machine.SetValue("LocalMachine", @"SOFTWARE\Evritra\SUP", name, server.ServerUrl);
+            string notification = @"SOFTWARE\Evritra\SUP\NotificationMethod";
+            Machine.SetValue("LocalMachine", notification, "Critical", server.GetValue("LocalMachine", notification, "Critical") ?? "DIALOG");
         }
 
         /// <summary>What Program does in WER mode before the window; false when it ends without one.</summary>
