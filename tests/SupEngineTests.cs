@@ -111,10 +111,7 @@ namespace SupTests
         {
             using (var box = new Sandbox())
             {
-                var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-                listener.Start();
-                int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
+                int port = Sandbox.FreePort();
                 box.SetValue("LocalMachine", SupKey, "ServerPathForUpdate", "http://127.0.0.1:" + port);
                 Assert.Equal(19, AutoUpdate(box));
                 Assert.Contains("Failed to download manifest file from server", box.EventLogText());

@@ -77,35 +77,28 @@ namespace SupTests
             using (var server = SupEngineTests.WithServer())
             {
                 server.PublishManifest("tp.manifest.xml", SupEngineTests.Patch("ask1.exe"));
+                server.SetValue("LocalMachine", SupKey, "AskBeforeSearch", "YES");
                 WindowHost.Reset(server);
-                WindowHost.Machine.SetValue("LocalMachine", SupKey, "AskBeforeSearch", "YES");
-                try
-                {
-                    Assert.True(WindowHost.StartWer(Crash("ask1.exe")));
-                    WindowHost.Run(
-                        Step(() => WindowHost.Showing("PreNotificationForm"), () =>
-                        {
-                            Assert.Contains("TestProduct", Control("label2").Text);
-                            string panel = string.Join(" ", Control("crashInfoPanel1").Controls.Cast<Control>().Select(c => c.Text));
-                            Assert.Contains("ask1.exe", panel);
-                            Assert.Contains("mod.dll", panel);
-                            Assert.True(Control("label4").Visible);
-                            ((Button)Control("btn_Details")).PerformClick();
-                            Assert.False(Control("label4").Visible);
-                            Assert.True(Control("label5").Visible);
-                            Assert.Equal(315, MainForm.Instance.ClientSize.Height);
-                            ((Button)Control("btn_Details")).PerformClick();
-                            Assert.True(Control("label4").Visible);
-                            ((Button)Control("button1")).PerformClick();
-                        }),
-                        Step(() => WindowHost.Showing("InstallPatchForm")),
-                        CloseDialog("MessageBoxForm"));
-                    Assert.Equal(0, Environment.ExitCode);
-                }
-                finally
-                {
-                    WindowHost.Machine.SetValue("LocalMachine", SupKey, "AskBeforeSearch", "NO");
-                }
+                Assert.True(WindowHost.StartWer(Crash("ask1.exe")));
+                WindowHost.Run(
+                    Step(() => WindowHost.Showing("PreNotificationForm"), () =>
+                    {
+                        Assert.Contains("TestProduct", Control("label2").Text);
+                        string panel = string.Join(" ", Control("crashInfoPanel1").Controls.Cast<Control>().Select(c => c.Text));
+                        Assert.Contains("ask1.exe", panel);
+                        Assert.Contains("mod.dll", panel);
+                        Assert.True(Control("label4").Visible);
+                        ((Button)Control("btn_Details")).PerformClick();
+                        Assert.False(Control("label4").Visible);
+                        Assert.True(Control("label5").Visible);
+                        Assert.Equal(315, MainForm.Instance.ClientSize.Height);
+                        ((Button)Control("btn_Details")).PerformClick();
+                        Assert.True(Control("label4").Visible);
+                        ((Button)Control("button1")).PerformClick();
+                    }),
+                    Step(() => WindowHost.Showing("InstallPatchForm")),
+                    CloseDialog("MessageBoxForm"));
+                Assert.Equal(0, Environment.ExitCode);
             }
         }
 
@@ -114,24 +107,17 @@ namespace SupTests
         {
             using (var server = SupEngineTests.WithServer())
             {
+                server.SetValue("LocalMachine", SupKey, "AskBeforeSearch", "YES");
                 WindowHost.Reset(server);
-                WindowHost.Machine.SetValue("LocalMachine", SupKey, "AskBeforeSearch", "YES");
-                try
-                {
-                    Assert.True(WindowHost.StartWer(Crash("ask2.exe")));
-                    WindowHost.Run(
-                        Step(() => WindowHost.Showing("PreNotificationForm"), () =>
-                        {
-                            Assert.Same(Control("button2"), ((Form)WindowHost.Child).CancelButton);
-                            ((Button)Control("button2")).PerformClick();
-                        }));
-                    Assert.Equal(2, Environment.ExitCode);
-                    Environment.ExitCode = 0;
-                }
-                finally
-                {
-                    WindowHost.Machine.SetValue("LocalMachine", SupKey, "AskBeforeSearch", "NO");
-                }
+                Assert.True(WindowHost.StartWer(Crash("ask2.exe")));
+                WindowHost.Run(
+                    Step(() => WindowHost.Showing("PreNotificationForm"), () =>
+                    {
+                        Assert.Same(Control("button2"), ((Form)WindowHost.Child).CancelButton);
+                        ((Button)Control("button2")).PerformClick();
+                    }));
+                Assert.Equal(2, Environment.ExitCode);
+                Environment.ExitCode = 0;
             }
         }
 
@@ -177,41 +163,31 @@ namespace SupTests
         {
             using (var server = new Sandbox())
             {
-                var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-                listener.Start();
-                int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
+                int port = Sandbox.FreePort();
                 Directory.CreateDirectory(server.Server);
                 server.PublishPatch("patch.exe");
                 server.PublishManifest("tp.manifest.xml", SupEngineTests.Patch("retry1.exe"));
+                server.SetValue("LocalMachine", SupKey, "AskBeforeSearch", "YES");
                 WindowHost.Reset(server);
                 foreach (string name in new[] { "ServerPath", "ServerPathForUpdate" })
                     WindowHost.Machine.SetValue("LocalMachine", SupKey, name, "http://127.0.0.1:" + port);
-                WindowHost.Machine.SetValue("LocalMachine", SupKey, "AskBeforeSearch", "YES");
-                try
-                {
-                    Assert.True(WindowHost.StartWer(Crash("retry1.exe")));
-                    WindowHost.Run(
-                        Step(() => WindowHost.Showing("PreNotificationForm"), () => ((Button)Control("button1")).PerformClick()),
-                        Step(() => WindowHost.Dialog("SearchConnectionFailMessageBox") != null, () =>
-                        {
-                            Form box = WindowHost.Dialog("SearchConnectionFailMessageBox");
-                            Assert.Contains("TestProduct", WindowHost.Find<Label>(box, "label2").Text);
-                            WindowHost.Find<Button>(box, "btn_TryAgain").PerformClick();
-                        }),
-                        Step(() => WindowHost.Dialog("SearchConnectionFailMessageBox") != null, () =>
-                        {
-                            server.StartServer(port);
-                            WindowHost.Find<Button>(WindowHost.Dialog("SearchConnectionFailMessageBox"), "btn_TryAgain").PerformClick();
-                        }),
-                        Step(() => WindowHost.Showing("InstallPatchForm")),
-                        CloseDialog("MessageBoxForm"));
-                    Assert.Equal(0, Environment.ExitCode);
-                }
-                finally
-                {
-                    WindowHost.Machine.SetValue("LocalMachine", SupKey, "AskBeforeSearch", "NO");
-                }
+                Assert.True(WindowHost.StartWer(Crash("retry1.exe")));
+                WindowHost.Run(
+                    Step(() => WindowHost.Showing("PreNotificationForm"), () => ((Button)Control("button1")).PerformClick()),
+                    Step(() => WindowHost.Dialog("SearchConnectionFailMessageBox") != null, () =>
+                    {
+                        Form box = WindowHost.Dialog("SearchConnectionFailMessageBox");
+                        Assert.Contains("TestProduct", WindowHost.Find<Label>(box, "label2").Text);
+                        WindowHost.Find<Button>(box, "btn_TryAgain").PerformClick();
+                    }),
+                    Step(() => WindowHost.Dialog("SearchConnectionFailMessageBox") != null, () =>
+                    {
+                        server.StartServer(port);
+                        WindowHost.Find<Button>(WindowHost.Dialog("SearchConnectionFailMessageBox"), "btn_TryAgain").PerformClick();
+                    }),
+                    Step(() => WindowHost.Showing("InstallPatchForm")),
+                    CloseDialog("MessageBoxForm"));
+                Assert.Equal(0, Environment.ExitCode);
             }
         }
 

@@ -30,7 +30,8 @@ namespace SupTests
         }
 
         /// <summary>
-        /// Sup's static state as a new process has it, with no crash seen and no user choice: in
+        /// Sup's static state as a new process has it, the server's settings (ServerPath,
+        /// NotificationMethod, AskBeforeSearch) in HKLM, no crash seen and no user choice: in
         /// this process HKCU is the runner's own Mono store, since Mono reads HOME at start.
         /// </summary>
         public static void Reset(Sandbox server)
@@ -47,6 +48,7 @@ namespace SupTests
                 Machine.SetValue("LocalMachine", @"SOFTWARE\Evritra\SUP", name, server.ServerUrl);
             string notification = @"SOFTWARE\Evritra\SUP\NotificationMethod";
             Machine.SetValue("LocalMachine", notification, "Critical", server.GetValue("LocalMachine", notification, "Critical") ?? "DIALOG");
+            Machine.SetValue("LocalMachine", @"SOFTWARE\Evritra\SUP", "AskBeforeSearch", server.GetValue("LocalMachine", @"SOFTWARE\Evritra\SUP", "AskBeforeSearch") ?? "NO");
         }
 
         /// <summary>What Program does in WER mode before the window; false when it ends without one.</summary>
