@@ -168,6 +168,21 @@ namespace SupTests
         }
 
         [Fact]
+        public void APatchAppliesOnlyWhenItsApplicabilityCommandSaysSo()
+        {
+            using (var box = WithServer())
+            {
+                const string install = "<InstallCmd ret=\"0\">install.exe 0</InstallCmd>";
+                box.PublishManifest("app.xml", Update("1-0-0-1", "<ApplicabilityCmd ret=\"0\">patch.exe 1</ApplicabilityCmd>\n    " + install));
+                Assert.Equal(18, AutoUpdate(box));
+                Assert.Contains("does not apply to this PC", box.EventLogText());
+
+                box.PublishManifest("app.xml", Update("1-0-0-1", "<ApplicabilityCmd ret=\"0\">patch.exe 0</ApplicabilityCmd>\n    " + install));
+                Assert.Equal(11, AutoUpdate(box));
+            }
+        }
+
+        [Fact]
         public void WerCrashWithoutPatchExitsWithTwoOnceSeenOrPromptOnly()
         {
             using (var box = WithServer())
