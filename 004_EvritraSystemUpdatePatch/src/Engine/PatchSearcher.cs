@@ -72,7 +72,8 @@ namespace Evritra.SystemUpdatePatch.Engine {
                     continue;
                 }
 
-                if (!DownloadPatch(downloader, patch)) {
+                string patchFile = DownloadPatch(downloader, patch);
+                if (patchFile == null) {
                     return RetCode.UpdateDownloadFailed;
                 }
                 if (patch.ApplicabilityCommand != null && !ApplicabilityChecker.Verify(patch.ApplicabilityCommand)) {
@@ -87,7 +88,7 @@ namespace Evritra.SystemUpdatePatch.Engine {
                     ConfigManager.WERFailureID = i < werFailureIds.Count ? werFailureIds[i] : "";
                     MetricCollection.WERPatchFound();
                 } else if (ConfigManager.Calltype == CallTypeEnum.AUTO && ConfigManager.CurNotificationMethod == NotificationMethodEnum.QUIET) {
-                    PatchInstaller installer = new PatchInstaller(patch, Path.Combine(Path.Combine(ConfigManager.ExecuteFolder, "ExtractFolder"), Path.GetFileName(patch.CabFilePath)));
+                    PatchInstaller installer = new PatchInstaller(patch, patchFile);
                     if (installer.Install(false)) {
                         ConfigManager.SUPReturnCode = GetSuccessRetCode(patch);
                     }
@@ -121,16 +122,17 @@ namespace Evritra.SystemUpdatePatch.Engine {
 
         /// <summary>
         /// Into ExecuteFolder\ExtractFolder; a path not starting with http is relative to ServerPath.
+        /// Returns the saved file, or null when the download failed.
         /// </summary>
-        private static bool DownloadPatch(HttpFileDownloader downloader, PatchInfo patch) {
+        private static string DownloadPatch(HttpFileDownloader downloader, PatchInfo patch) {
             string path = patch.CabFilePath.Trim();
             Uri uri = path.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? new Uri(path) : new Uri(ConfigManager.ServerPath + "/" + path);
             HttpFileDownloadInfo info = downloader.DownloadFile(uri, Path.Combine(ConfigManager.ExecuteFolder, "ExtractFolder"), true);
             if (info.HttpStatus != HttpStatusCode.OK) {
                 EventLogger.WriteError(string.Format("Failed to download the patch {0}: {1}.", uri, info.HttpStatus));
-                return false;
+                return null;
             }
-            return true;
+            return info.AbsoulteFileName;
         }
     }
 }
