@@ -86,6 +86,9 @@ namespace SupTests
                 box.PublishManifest("app.xml", Update("1-0-0-1"));
                 File.Delete(Path.Combine(box.Server, "patch.exe"));
                 Assert.Equal(20, AutoUpdate(box));
+
+                box.PublishManifest("app.xml", Update("1-0-0-1").Replace("<Path>patch.exe", "<Path>http://127.0.0.1:" + Sandbox.FreePort() + "/patch.exe"));
+                Assert.Equal(20, AutoUpdate(box));
             }
         }
 
@@ -158,6 +161,8 @@ namespace SupTests
 
                 box.PublishManifest("app.xml", Update("1-0-0-1", "<InstallCmd ret=\"0\" retFailure=\"5\">install.exe 5</InstallCmd>"));
                 Assert.Equal(21, AutoUpdate(box));
+                Assert.Contains("SUP Failed to install update in auto mode", box.EventLogText());
+                Assert.False(Directory.Exists(Path.Combine(box.AllUsers, "Evritra", "SUP", "ExtractFolder")));
 
                 box.PublishManifest("app.xml", Update("1-0-0-1", "<InstallCmd ret=\"0\">install.exe 7</InstallCmd>"));
                 Assert.Equal(21, AutoUpdate(box));

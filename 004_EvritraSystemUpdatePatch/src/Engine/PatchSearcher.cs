@@ -7,6 +7,7 @@ namespace Evritra.SystemUpdatePatch.Engine {
     using System.Net;
     using Evritra.SystemUpdatePatch.BackgroundWorkers;
     using Evritra.SystemUpdatePatch.Core;
+    using Evritra.SystemUpdatePatch.Exceptions;
     using Evritra.SystemUpdatePatch.SupEnvironment;
     using Evritra.SystemUpdatePatch.Util;
     using Evritra.SystemUpdatePatch.Util.Logging;
@@ -28,7 +29,7 @@ namespace Evritra.SystemUpdatePatch.Engine {
         }
 
         /// <summary>
-        /// ConnectionFailureException goes up when the server gives no answer.
+        /// ConnectionFailureException goes up when the manifest's server gives no answer.
         /// </summary>
         internal RetCode Search() {
             bool werMode = crashInformation != null;
@@ -89,9 +90,10 @@ namespace Evritra.SystemUpdatePatch.Engine {
                     MetricCollection.WERPatchFound();
                 } else if (ConfigManager.Calltype == CallTypeEnum.AUTO && ConfigManager.CurNotificationMethod == NotificationMethodEnum.QUIET) {
                     PatchInstaller installer = new PatchInstaller(patch, patchFile);
-                    if (installer.Install(false)) {
-                        ConfigManager.SUPReturnCode = GetSuccessRetCode(patch);
+                    if (!installer.Install(false)) {
+                        return ConfigManager.SUPReturnCode;
                     }
+                    ConfigManager.SUPReturnCode = GetSuccessRetCode(patch);
                 }
                 return RetCode.Success;
             }
@@ -127,7 +129,13 @@ namespace Evritra.SystemUpdatePatch.Engine {
         private static string DownloadPatch(HttpFileDownloader downloader, PatchInfo patch) {
             string path = patch.CabFilePath.Trim();
             Uri uri = path.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? new Uri(path) : new Uri(ConfigManager.ServerPath + "/" + path);
-            HttpFileDownloadInfo info = downloader.DownloadFile(uri, Path.Combine(ConfigManager.ExecuteFolder, "ExtractFolder"), true);
+            HttpFileDownloadInfo info;
+            try {
+                info = downloader.DownloadFile(uri, Path.Combine(ConfigManager.ExecuteFolder, "ExtractFolder"), true);
+            } catch (ConnectionFailureException) {
+                EventLogger.WriteError(string.Format("No answer while downloading the patch {0}.", uri));
+                return null;
+            }
             if (info.HttpStatus != HttpStatusCode.OK) {
                 EventLogger.WriteError(string.Format("Failed to download the patch {0}: {1}.", uri, info.HttpStatus));
                 return null;
