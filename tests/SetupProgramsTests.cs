@@ -55,12 +55,15 @@ namespace SupTests
             {
                 box.SetValue("LocalMachine", @"SOFTWARE\Evritra\SUP", "InstallDir", Sandbox.InstallDir);
                 string task = Path.Combine(box.Tasks, "TVT", "EvritraWERMonitor");
+                string temp = Directory.CreateDirectory(Path.Combine(box.Dir, "temp")).FullName;
+                box.Settings["TMPDIR"] = temp;
 
                 Assert.Equal(0, box.Run("sup_scheduletaskcreator.exe", "create"));
                 string xml = File.ReadAllText(task);
                 Assert.Contains("<Command>\"" + Path.Combine(Sandbox.InstallDir, "sup_wermonitor.exe") + "\"</Command>", xml);
                 Assert.Contains("Windows Error Reporting", xml);
-                Assert.False(Directory.Exists(Path.Combine(box.AllUsers, "Evritra", "SUP", "session")));
+                Assert.Empty(Directory.GetFileSystemEntries(temp));
+                Assert.False(Directory.Exists(Path.Combine(box.AllUsers, "Evritra")));
 
                 Assert.Equal(0, box.Run("sup_scheduletaskcreator.exe", "other"));
                 Assert.True(File.Exists(task));

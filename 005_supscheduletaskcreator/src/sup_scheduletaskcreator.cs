@@ -138,10 +138,11 @@ namespace sup_scheduletaskcreator
                 return appDataFoler;
             }
 
-            // Path.Combine never returns an empty string here, so the CommonApplicationData
-            // fallback below is reached only if this line throws, which it does when
-            // ALLUSERSPROFILE is unset.
-            appDataFoler = Path.Combine(Environment.GetEnvironmentVariable("ALLUSERSPROFILE"), @"Evritra\SUP\session\");
+            // A new folder under this account's own temp folder, named at random, so no other user
+            // can replace the edited copy before schtasks reads it, as they could in the shared
+            // all-users folder. Path.Combine never returns an empty string here, so the
+            // CommonApplicationData fallback below is not reached.
+            appDataFoler = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             if (appDataFoler != string.Empty)
             {
                 return appDataFoler;
