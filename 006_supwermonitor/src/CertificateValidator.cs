@@ -10,8 +10,8 @@ namespace sup_wermonitor
     public class CertificateValidator : ICertificatePolicy
     {
         /// <summary>
-        /// certificateProblem carries 0 or a Winerror code. Only CertVALID and CertEXPIRED are
-        /// accepted, and every other code, including unlisted ones, is rejected.
+        /// certificateProblem carries 0 or a Winerror code. Only CertVALID is accepted, and every
+        /// other code, CertEXPIRED and unlisted ones included, is rejected.
         /// </summary>
         public bool CheckValidationResult(
                  ServicePoint srvPoint,
@@ -20,7 +20,7 @@ namespace sup_wermonitor
                  int certificateProblem)
         {
             bool valid = false;
-            //Return true if the server certificate is valid or only expired.
+            //Return true only if the server certificate is valid; an expired one is refused.
             if (certificateProblem
                     == (int)CertProblem.CertVALID)
             {
@@ -28,7 +28,7 @@ namespace sup_wermonitor
             }
             else if (certificateProblem == (int)CertProblem.CertEXPIRED)
             {
-                valid = true;
+                valid = false;
             }
 
             return valid;

@@ -602,6 +602,10 @@ namespace sup_wermonitor
             catch(Exception ex)
             {
                 RegUtil.WriteLog("DownloadFile:FromWeb: exception:" + ex.Message);
+                if (webrespose != null)
+                {
+                    webrespose.Close();
+                }
                 ret = false;
             }
             RegUtil.WriteLog("DownloadFile:FromWeb: exit. Return code:" + ret);
@@ -668,6 +672,11 @@ namespace sup_wermonitor
             foreach (XmlNode node in nodeList)
             {
                 string subfileName = node.Attributes["path"].InnerText;
+                // A path that leads out of the list folder is not downloaded, moved or deleted.
+                if (!Path.GetFullPath(Path.Combine(configFilePath, subfileName)).StartsWith(Path.GetFullPath(configFilePath) + Path.DirectorySeparatorChar))
+                {
+                    continue;
+                }
                 string subfeatureName = subfileName.Substring(0, subfileName.IndexOf(".xml"));
                 string strfileWeb = Path.Combine(configFilePath, subfileName + ".tmp");
 
@@ -933,10 +942,10 @@ namespace sup_wermonitor
 
             parameter.Append("/tvt " + strTVTAbbr.Replace(".xml", ""));
             parameter.Append(" /title \"" + strTVTName+"\"");
-            parameter.Append(" /appname " + bucketids[0]);
+            parameter.Append(" /appname \"" + bucketids[0] + "\"");
             parameter.Append(" /appversion " + bucketids[1]);
             parameter.Append(" /applinkdate " + bucketids[2]);
-            parameter.Append(" /modulename " + bucketids[3]);
+            parameter.Append(" /modulename \"" + bucketids[3] + "\"");
             parameter.Append(" /moduleversion " + bucketids[4]);
             parameter.Append(" /modulelinkdate " + bucketids[5]);
             parameter.Append(" /P7 " + bucketids[6]);
@@ -982,7 +991,7 @@ namespace sup_wermonitor
             SECURITY_ATTRIBUTES saProcess = new SECURITY_ATTRIBUTES();
             saProcess.bInheritHandle = false;
             saProcess.nLength = Marshal.SizeOf(saProcess);
-            saProcess.lpSecurityDescriptor = 0;
+            saProcess.lpSecurityDescriptor = IntPtr.Zero;
 
             PROCESS_INFORMATION pInfo = new PROCESS_INFORMATION();
             STARTUPINFO sInfo = new STARTUPINFO();
@@ -990,13 +999,16 @@ namespace sup_wermonitor
             sInfo.cb = Marshal.SizeOf(sInfo);
             sInfo.lpDesktop = "";
 
-            bool retValue = CreateProcessAsUser(hToken, lpImage, pPara, IntPtr.Zero, IntPtr.Zero, false, CREATE_NEW_CONSOLE, null, null, ref sInfo, out pInfo);
+            bool retValue = CreateProcessAsUser(hToken, lpImage, "\"" + lpImage + "\" " + pPara, IntPtr.Zero, IntPtr.Zero, false, CREATE_NEW_CONSOLE, null, null, ref sInfo, out pInfo);
             if (retValue == false)
             {
                 RegUtil.WriteLog("RunAsProcessUser: CreateProcessAsUser failed, Get last error:" + Marshal.GetLastWin32Error());
+                CloseHandle(hToken);
                 return;
             }
 
+            CloseHandle(pInfo.hThread);
+            CloseHandle(pInfo.hProcess);
             CloseHandle(hToken);
             RegUtil.WriteLog("RunAsProcessUser: exit");
         }
@@ -1038,13 +1050,14 @@ namespace sup_wermonitor
                         {
                             IntPtr hProcess = OpenProcess(PROCESS_ALL_ACCESS, false, (uint)procEntry.th32ProcessID);
                             retResult = OpenProcessToken(hProcess, TOKEN_ALL_ACCESS, out hToken);
+                            CloseHandle(hProcess);
                             CloseHandle(hSnapForTheFirstProcess);
                             return retResult;
                         }
                     }
                 }
                 while (Process32Next(hSnapForTheFirstProcess, ref procEntry));
-                retResult = true;
+                retResult = false;
             }
             else
             {

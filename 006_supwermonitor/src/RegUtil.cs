@@ -259,7 +259,7 @@ true) || (strEnabled64.ToUpper() != "NO"))
                     0,							// must be zero
                     1,							// value type (REG_SZ)
                     keyValue,		// value data
-                    keyValue.Length					// length of value data
+                    keyValue.Length + 1					// length of value data, its terminating null included
                     );
 
                 RegCloseKey(hResult);

@@ -6,7 +6,7 @@ namespace sup_wermonitor
         /// Order and sizes must match the native struct passed by reference.
         /// </summary>
         internal int nLength;
-        internal int lpSecurityDescriptor;
+        internal System.IntPtr lpSecurityDescriptor;
         internal bool bInheritHandle;
     }
 }

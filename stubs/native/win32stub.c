@@ -6,7 +6,8 @@
  *  - WTSGetActiveConsoleSessionId, ProcessIdToSessionId: one interactive session, 1;
  *  - CreateToolhelp32Snapshot, Process32First/Next, OpenProcess, OpenProcessToken, CloseHandle: the
  *    running processes from /proc, each with its executable's file name;
- *  - CreateProcessAsUser: starts lpApplicationName (a managed exe) under mono with lpCommandLine;
+ *  - CreateProcessAsUser: starts lpApplicationName (a managed exe) under mono with lpCommandLine,
+ *    whose first word, as on Windows, is the program's name and not an argument;
  *  - RegOpenKeyEx, RegQueryValueEx, RegSetValueEx, RegCloseKey: string values in Mono's registry
  *    store (MONO_REGISTRY_PATH for HKLM, ~/.mono/registry for HKCU), the files that
  *    Microsoft.Win32.Registry reads and writes; one registry view;
@@ -227,7 +228,7 @@ int CreateProcessAsUser(void *token, const char *application, const char *comman
                         const char *directory, void *startupInfo, PROCESS_INFORMATION *info)
 {
     char *argv[128];
-    int argc = 0;
+    int argc = 0, words;
     pid_t pid;
     (void)token; (void)processAttributes; (void)threadAttributes; (void)inherit; (void)flags; (void)environment; (void)startupInfo;
     if (!application || access(application, R_OK) != 0) {
@@ -236,7 +237,12 @@ int CreateProcessAsUser(void *token, const char *application, const char *comman
     }
     argv[argc++] = "mono";
     argv[argc++] = (char *)application;
-    argc += split_command_line(commandLine, argv + argc, 126 - argc);
+    words = split_command_line(commandLine, argv + argc, 126 - argc);
+    if (words > 0) {
+        free(argv[argc]);
+        memmove(argv + argc, argv + argc + 1, (size_t)(words - 1) * sizeof *argv);
+        argc += words - 1;
+    }
     argv[argc] = NULL;
     pid = fork();
     if (pid < 0) return 0;
