@@ -42,7 +42,8 @@ namespace SupTests
         {
             using (var server = SupEngineTests.WithServer())
             {
-                server.PublishManifest("tp.manifest.xml", SupEngineTests.Patch("install1.exe", reboot: "true"));
+                // The patch follows another with no space between them.
+                server.PublishManifest("tp.manifest.xml", (SupEngineTests.Patch("other.exe") + SupEngineTests.Patch("install1.exe", reboot: "true")).Replace("</Patch>\n  <Patch>", "</Patch><Patch>"));
                 WindowHost.Reset(server);
                 Assert.True(WindowHost.StartWer(Crash("install1.exe")));
                 WindowHost.Run(

@@ -53,7 +53,8 @@ namespace Evritra.SystemUpdatePatch {
         static extern int RegSetValueEx(IntPtr hKey, string lpValueName, int Reserved, int dwType, string lpData, int cbData);
 
         private static void UnhandledExceptionTrapper(object sender, UnhandledExceptionEventArgs e) {
-            Environment.Exit(0);
+            EventLogger.WriteException(String.Format("Unhandled exception. Error message: {0}", e.ExceptionObject.ToString()));
+            Environment.Exit((int)RetCode.UnexpectedError);
         }
 
         [STAThread]
@@ -171,11 +172,9 @@ namespace Evritra.SystemUpdatePatch {
                     }
 
                 } catch (Exception ex) {
-                    if (ConfigManager.UpdateMode == UpdateModeEnum.UpdatePatch) {
-                        if (ex is Exceptions.ConnectionFailureException) {
-                            retCode = RetCode.ManifestDownloadFailed;
-                            EventLogger.WriteError("Failed to download manifest file from server.");
-                        }
+                    if (ConfigManager.UpdateMode == UpdateModeEnum.UpdatePatch && ex is Exceptions.ConnectionFailureException) {
+                        retCode = RetCode.ManifestDownloadFailed;
+                        EventLogger.WriteError("Failed to download manifest file from server.");
                     } else {
                         EventLogger.WriteException(String.Format("Exception occurred while searching for patch. Error message: {0}", ex.Message));
                     }
@@ -273,8 +272,10 @@ namespace Evritra.SystemUpdatePatch {
                 if (mutex != null) {
                     mutex.ReleaseMutex();
                 }
-            } catch (Exception) {
-                //just unhandled exception
+            } catch (Exception ex) {
+                EventLogger.WriteException(String.Format("Exception occurred while showing the windows. Error message: {0}", ex.Message));
+                ConfigManager.SUPReturnCode = RetCode.UnexpectedError;
+                Environment.ExitCode = (int)RetCode.UnexpectedError;
             }
 
             if (ConfigManager.UpdateMode == UpdateModeEnum.UpdatePatch) {

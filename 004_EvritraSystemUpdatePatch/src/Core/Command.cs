@@ -90,8 +90,8 @@ namespace Evritra.SystemUpdatePatch.Core
                  fullFileName = Path.Combine(fullWorkingDirectory, fileName);
                 }
 
-                // Quotes are added unless the name already starts with one. The quoted form is
-                // what the elevation check receives; Process gets the path without them.
+                // Quotes are added unless the name already starts with one. The elevation check and
+                // Process get the path without them.
                 if (!fullFileName.StartsWith("\""))
                 {
                     fullFileName = "\"" + fullFileName + "\"";
@@ -114,9 +114,11 @@ namespace Evritra.SystemUpdatePatch.Core
                 // already an administrator.
                 if (SecurityUtil.IsVistaOrHigher() && !SecurityUtil.IsAdmin())
                 {
-                    if (SecurityUtil.IsElevationRequired(fullFileName))
+                    if (SecurityUtil.IsElevationRequired(fullFileName.Trim('"')))
                     {
                         EventLogger.WriteInfo("Target application require elevation.");
+                        // The verb is used only through the shell, so a hidden window gives way.
+                        myProcess.StartInfo.UseShellExecute = true;
                         myProcess.StartInfo.Verb = "runas";
                     }
                 }

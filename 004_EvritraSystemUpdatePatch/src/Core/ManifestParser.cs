@@ -43,11 +43,11 @@ namespace Evritra.SystemUpdatePatch.Core
             using(StreamReader sr = new StreamReader(manifestFile))
             {
                 xr = XmlReader.Create(sr);
-                while (xr.ReadToFollowing("Patch"))
+                while ((xr.NodeType == XmlNodeType.Element && xr.Name == "Patch") || xr.ReadToFollowing("Patch"))
                 {
-                    // ReadOuterXml moves the reader past the whole Patch element, so the next
-                    // ReadToFollowing starts after it and nested Patch nodes are not visited
-                    // twice.
+                    // ReadOuterXml moves the reader past the whole Patch element, so nested Patch
+                    // nodes are not visited twice; it stops on the next node, which may already be
+                    // the next Patch when no whitespace stands between the two.
                     string innerXml = xr.ReadOuterXml();
                     if (!Match(innerXml, crashInformation,ref werfailureidlist))
                         continue;
@@ -72,7 +72,7 @@ namespace Evritra.SystemUpdatePatch.Core
             using (StreamReader sr = new StreamReader(manifestFile))
             {
                 xr = XmlReader.Create(sr);
-                while (xr.ReadToFollowing("Update"))
+                while ((xr.NodeType == XmlNodeType.Element && xr.Name == "Update") || xr.ReadToFollowing("Update"))
                 {
                     string innerXml = xr.ReadOuterXml();
                     if (!Match(innerXml, updateInformation))
@@ -97,7 +97,7 @@ namespace Evritra.SystemUpdatePatch.Core
             using(StreamReader sr = new StreamReader(manifestFile))
             {
                 xr = XmlReader.Create(sr);
-                while (xr.ReadToFollowing("Patch"))
+                while ((xr.NodeType == XmlNodeType.Element && xr.Name == "Patch") || xr.ReadToFollowing("Patch"))
                 {
                     string innerXml = xr.ReadOuterXml();
                     if (!Match(innerXml, werID))
@@ -300,12 +300,10 @@ namespace Evritra.SystemUpdatePatch.Core
                             flag = true;
                             string aaa = "undefined";
                             string bbb = "undefined";
-                            // Only the empty string is replaced; a missing attribute is null, so
-                            // it passes through and the entry becomes "_id" or "name_", for
-                            // example null name and id "42" gives "_42".
-                            if ("" != msfailurename)
+                            // An empty or missing attribute stays "undefined".
+                            if (!string.IsNullOrEmpty(msfailurename))
                                 aaa = msfailurename;
-                            if ("" != msfailureid)
+                            if (!string.IsNullOrEmpty(msfailureid))
                                 bbb = msfailureid;
 
                             werfailureidlist.Add(aaa+ "_" + bbb);
@@ -316,9 +314,9 @@ namespace Evritra.SystemUpdatePatch.Core
                             flag = true;
                             string aaa = "undefined";
                             string bbb = "undefined";
-                            if ("" != msfailurename)
+                            if (!string.IsNullOrEmpty(msfailurename))
                                 aaa = msfailurename;
-                            if ("" != msfailureid)
+                            if (!string.IsNullOrEmpty(msfailureid))
                                 bbb =  msfailureid;
 
                             werfailureidlist.Add(aaa + "_" + bbb);
@@ -404,26 +402,25 @@ namespace Evritra.SystemUpdatePatch.Core
         /// <returns></returns>
         private static PatchInfo GetPatchInfoFromInnerXml(string innerXml)
         {
-            // These substring checks scan the raw XML, so the word appearing anywhere, even inside
-            // text or another element name, turns on reading that node; if the node is really
-            // absent the reader runs to the end.
+            // These substring checks scan the raw XML for the element's opening tag, so the word
+            // in a text, where '<' is escaped, does not turn on reading a node that is absent.
             bool appCmdline = false;
-            if (innerXml.Contains("ApplicabilityCmd"))
+            if (innerXml.Contains("<ApplicabilityCmd"))
             {
                 appCmdline = true;
             }
             bool platform = false;
-            if (innerXml.Contains("Platform"))
+            if (innerXml.Contains("<Platform"))
             {
                 platform = true;
             }
             bool testMode = false;
-            if (innerXml.Contains("TestMode"))
+            if (innerXml.Contains("<TestMode"))
             {
                 testMode = true;
             }
             bool extra = false;
-            if (innerXml.Contains("Extra"))
+            if (innerXml.Contains("<Extra"))
             {
                 extra = true;
             }
@@ -694,12 +691,12 @@ namespace Evritra.SystemUpdatePatch.Core
             }
             else
             {
-                // Unquoted commands split on spaces, and arg takes only the second word:
-                // "setup.exe /q /norestart" gives arg "/q".
+                // Unquoted commands split on spaces, and arg takes every word after the first:
+                // "setup.exe /q /norestart" gives arg "/q /norestart".
                 string[] subCmd = fullCommand.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
                 // An empty command text leaves no pieces, so this throws.
                 cmd = subCmd[0];
-                arg = subCmd.Length > 1 ? subCmd[1] : string.Empty;
+                arg = string.Join(" ", subCmd, 1, subCmd.Length - 1);
             }
         }
 
@@ -806,7 +803,7 @@ namespace Evritra.SystemUpdatePatch.Core
             {
                 string[] subCmd = fullCommand.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
                 cmd = subCmd[0];
-                arg = subCmd.Length > 1 ? subCmd[1] : string.Empty;
+                arg = string.Join(" ", subCmd, 1, subCmd.Length - 1);
             }
         }
     }

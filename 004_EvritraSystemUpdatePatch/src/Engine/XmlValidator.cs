@@ -119,6 +119,7 @@ namespace Evritra.SystemUpdatePatch.Engine
             {
                 XmlTextReader reader = new XmlTextReader(file);
                 settings.Schemas.Add(null, reader);
+                reader.Close();
             }
                         
             settings.ValidationType = ValidationType.Schema;

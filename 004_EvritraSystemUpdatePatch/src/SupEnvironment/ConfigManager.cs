@@ -367,6 +367,7 @@ namespace Evritra.SystemUpdatePatch.SupEnvironment
                     RegistryUtil.SetRegistryValue(RegistryHive.CurrentUser,
                         RegistryUtil.GetSubKey(RegistryHive.CurrentUser, KeyTypeEnum.SUPSubkey),
                         "AskBeforeSearch", RegistryValueKind.String, strValue);
+                    askBeforeSearch = value;
                 }
                 else
                 {
@@ -431,6 +432,7 @@ namespace Evritra.SystemUpdatePatch.SupEnvironment
                     RegistryUtil.SetRegistryValue(RegistryHive.CurrentUser,
                         RegistryUtil.GetSubKey(RegistryHive.CurrentUser, KeyTypeEnum.SUPSubkey) + "\\" + tvt,
                         "PromptOnlyPatchFound", RegistryValueKind.String, strValue);
+                    promptonlypatchfound = value;
                 }
                 else
                 {

@@ -52,7 +52,7 @@ namespace Evritra.SystemUpdatePatch.Util
             public int bInheritHandle;
         }
 
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", SetLastError = true)]
         static extern bool CreateProcess(
            string lpApplicationName, string lpCommandLine, ref   SECURITY_ATTRIBUTES lpProcessAttributes,
            ref SECURITY_ATTRIBUTES lpThreadAttributes, bool bInheritHandles, uint dwCreationFlags,
@@ -151,7 +151,7 @@ namespace Evritra.SystemUpdatePatch.Util
                 // code before it is terminated.
                 if (!CreateProcess(AppPath, null, ref   sa1, ref   sa2, false, SUSPEND_PRIORITY_CLASS, IntPtr.Zero, null, ref   SI, out  PI))
                 {
-                    exitCode = GetLastError();
+                    exitCode = (uint)Marshal.GetLastWin32Error();
                 }
                 else
                 {

@@ -62,14 +62,16 @@ namespace Evritra.SystemUpdatePatch.Gui.FlowScreens
         private void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             //Metric Collection, record install result
-            MetricCollection.InstallWERPatch((bool)e.Result ? "Success" : "Failure");
+            // An exception in DoWork leaves no result and counts as a failed install.
+            bool installed = e.Error == null && (bool)e.Result;
+            MetricCollection.InstallWERPatch(installed ? "Success" : "Failure");
 
             if (this.ParentForm.WindowState == FormWindowState.Minimized)
             {
                 FlashWindow.FlashWindowMinimized(this.ParentForm.Handle);
             }
 
-            if ((bool)e.Result)
+            if (installed)
             {
                 TaskbarManager.Instance.SetProgressValue(100, 100);
                 TaskbarManager.Instance.SetProgressState(TaskbarProgressBarState.Normal);

@@ -86,6 +86,7 @@ namespace Evritra.SystemUpdatePatch.Gui.FlowScreens
             {
                 CharacterLimitMessageBox characterLimitMessageBox = new CharacterLimitMessageBox();
                 characterLimitMessageBox.ShowDialog(this);
+                characterLimitMessageBox.Dispose();
                 return false;
             }
 

@@ -44,9 +44,9 @@ namespace Evritra.SystemUpdatePatch.Util.LocalMachine
             {
                 ret = "WinXP";
 
-                // 0x200 is the only suite bit tested; any other mask, including zero, reports
+                // 0x200 is the only suite bit tested; a mask without it, including zero, reports
                 // Professional.
-                if (suiteMask == 0x00000200)
+                if ((suiteMask & 0x00000200) != 0)
                 {
                     ret += "Home";
                 }
