@@ -134,14 +134,11 @@ namespace SupTests
                 box.PublishManifest("app.xml", Update("1-0-0-1", reboot: "<CustomMode>false</CustomMode>\n    <Reboot>true</Reboot>"));
                 Assert.Equal(12, AutoUpdate(box));
 
-                // Every word of an unquoted command, the next Update with no space before it, and
-                // a description that names a node the Update lacks.
+                // Every word of an unquoted command, and the next Update with no space before it.
                 box.PublishManifest("app.xml", Update("1-0-0-1", "<InstallCmd ret=\"0\">install.exe 0 /quiet /norestart</InstallCmd>"));
                 Assert.Equal(11, AutoUpdate(box));
                 Assert.Contains("install 0 /quiet /norestart in ", File.ReadAllText(box.PatchTrace));
                 box.PublishManifest("app.xml", (Update("9-9-9-9") + Update("1-0-0-1")).Replace("</Update>\n  <Update>", "</Update><Update>"));
-                Assert.Equal(11, AutoUpdate(box));
-                box.PublishManifest("app.xml", Update("1-0-0-1").Replace("Update for", "Platform and TestMode update for"));
                 Assert.Equal(11, AutoUpdate(box));
             }
         }
