@@ -43,11 +43,10 @@ namespace Evritra.SystemUpdatePatch.Core
             using(StreamReader sr = new StreamReader(manifestFile))
             {
                 xr = XmlReader.Create(sr);
-                while ((xr.NodeType == XmlNodeType.Element && xr.Name == "Patch") || xr.ReadToFollowing("Patch"))
+                while (ReadToNext("Patch"))
                 {
                     // ReadOuterXml moves the reader past the whole Patch element, so nested Patch
-                    // nodes are not visited twice; it stops on the next node, which may already be
-                    // the next Patch when no whitespace stands between the two.
+                    // nodes are not visited twice.
                     string innerXml = xr.ReadOuterXml();
                     if (!Match(innerXml, crashInformation,ref werfailureidlist))
                         continue;
@@ -72,7 +71,7 @@ namespace Evritra.SystemUpdatePatch.Core
             using (StreamReader sr = new StreamReader(manifestFile))
             {
                 xr = XmlReader.Create(sr);
-                while ((xr.NodeType == XmlNodeType.Element && xr.Name == "Update") || xr.ReadToFollowing("Update"))
+                while (ReadToNext("Update"))
                 {
                     string innerXml = xr.ReadOuterXml();
                     if (!Match(innerXml, updateInformation))
@@ -97,7 +96,7 @@ namespace Evritra.SystemUpdatePatch.Core
             using(StreamReader sr = new StreamReader(manifestFile))
             {
                 xr = XmlReader.Create(sr);
-                while ((xr.NodeType == XmlNodeType.Element && xr.Name == "Patch") || xr.ReadToFollowing("Patch"))
+                while (ReadToNext("Patch"))
                 {
                     string innerXml = xr.ReadOuterXml();
                     if (!Match(innerXml, werID))
@@ -152,6 +151,16 @@ namespace Evritra.SystemUpdatePatch.Core
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Moves the shared reader to the next element of that name. ReadOuterXml leaves the reader
+        /// on the node after the element it read, which is already the next one when no
+        /// whitespace stands between the two, and ReadToFollowing would step past it.
+        /// </summary>
+        private bool ReadToNext(string name)
+        {
+            return (xr.NodeType == XmlNodeType.Element && xr.Name == name) || xr.ReadToFollowing(name);
         }
 
         /// <summary>
